@@ -917,7 +917,7 @@ namespace DRAVEVIO.FI.EventDispatcher
                 splitEvents = events.Split(_splitChar);
                 //Remove comments and "\0" lines and empty lines
                 foreach (string oneEvent in splitEvents)
-                    if ((!oneEvent.StartsWith("#")) && (!oneEvent.StartsWith("\0")) &&
+                    if ((!oneEvent.StartsWith("#")) && (!oneEvent.StartsWith("\0", StringComparison.Ordinal)) &&
                             (!oneEvent.StartsWith("\r")) && (oneEvent != ""))
                         _validEvents.Add(oneEvent);
                 _split = "\t";
