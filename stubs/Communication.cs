@@ -1,5 +1,6 @@
 // Stand-in for the host framework's communication layer: it runs parameter and file jobs against the
 // device stand-in (Ied) that the host attached to the navigator object, and reports through the handlers.
+using System;
 using System.IO;
 using DRAVEVIO.PCM.Communication;
 using DRAVEVIO.PCM.Data.EnumTypes;
@@ -97,22 +98,20 @@ namespace DRAVEVIO.PCM.Communication
 
         public void StartParameterReadJob(PCMParameterDescription[] descriptions, ParameterJobControl control)
         {
-            for (int i = 0; i < descriptions.Length; i++)
-            {
-                if (device == null || (descriptions[i].Value = device.ReadParameter(descriptions[i].Address)) == null)
-                {
-                    PCMParameterJobStatusEventHandler(ParameterJobStatus.FAILED, descriptions, i, descriptions.Length);
-                    return;
-                }
-            }
-            PCMParameterJobReadyEventHandler(ParameterJobStatus.COMPLETED_OK, descriptions);
+            RunParameterJob(descriptions, delegate (PCMParameterDescription d) { return (d.Value = device.ReadParameter(d.Address)) != null; });
         }
 
         public void StartParameterWriteJob(PCMParameterDescription[] descriptions, ParameterJobControl control)
         {
+            RunParameterJob(descriptions, delegate (PCMParameterDescription d) { return device.WriteParameter(d.Address, d.Value); });
+        }
+
+        // Each description must be answered by the device in turn; the first one that is not fails the job.
+        private void RunParameterJob(PCMParameterDescription[] descriptions, Predicate<PCMParameterDescription> answered)
+        {
             for (int i = 0; i < descriptions.Length; i++)
             {
-                if (device == null || !device.WriteParameter(descriptions[i].Address, descriptions[i].Value))
+                if (device == null || !answered(descriptions[i]))
                 {
                     PCMParameterJobStatusEventHandler(ParameterJobStatus.FAILED, descriptions, i, descriptions.Length);
                     return;
