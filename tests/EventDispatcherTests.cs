@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using DRAVEVIO.PCM.Communication;
 using DRAVEVIO.PCM.Data.DataManager;
@@ -11,6 +13,7 @@ using DRAVEVIO.PCM.Utility.Logging;
 using PCMHost;
 using Xunit;
 using Dispatcher = DRAVEVIO.FI.EventDispatcher.EventDispatcher;
+using Timer = System.Windows.Forms.Timer;
 
 public class EventDispatcherTests : IDisposable
 {
@@ -68,10 +71,19 @@ public class EventDispatcherTests : IDisposable
         return started;
     }
 
+    Timer PollTimer()
+    {
+        return (Timer)typeof(Dispatcher).GetField("timerPollInterval", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dispatcher);
+    }
+
+    void Tick()
+    {
+        typeof(Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(PollTimer(), new object[] { EventArgs.Empty });
+    }
+
     void Poll()
     {
-        Timer timer = (Timer)typeof(Dispatcher).GetField("timerPollInterval", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dispatcher);
-        typeof(Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, new object[] { EventArgs.Empty });
+        Tick();
         dispatcher.ReaderThread.Join();
     }
 
@@ -140,6 +152,47 @@ public class EventDispatcherTests : IDisposable
         Assert.Equal("Off", EventsAfter()[0].StatusText);
         Assert.Equal("Off", EventsAfter()[0].StatusText);
         Assert.Equal("Device started", EventsAfter()[0].SignalName);
+    }
+
+    // The poll's listener keeps the reader inside its lock for a moment, asleep or running; the running
+    // case also removes the log, so that the foreground read fails. The two cached calls are used up
+    // first, so the third one reads the device. It must wait until the listener is done.
+    void ForegroundReadDuringPoll(bool running)
+    {
+        ManualResetEvent listening = new ManualResetEvent(false);
+        bool listenerDone = false;
+        NewIEDEventsAvailableHandler hold = delegate
+        {
+            listening.Set();
+            Stopwatch held = Stopwatch.StartNew();
+            while (held.ElapsedMilliseconds < 500)
+                if (!running)
+                    Thread.Sleep(500);
+            listenerDone = true;
+        };
+        host.OnNewIEDEventsAvailable += hold;
+        Tick();
+        listening.WaitOne();
+        host.OnNewIEDEventsAvailable -= hold;
+        if (running)
+            File.Delete(log);
+        PCMEventListEntry[] events;
+        bool more;
+        for (int i = 0; i < 2; i++)
+            dispatcher.GetEventsAfterStartTimeFromIED(nso, PCMEventType.POWER_ON_EVENT, DateTime.MinValue, out events, out more);
+        Assert.Equal(!running, dispatcher.GetEventsAfterStartTimeFromIED(nso, PCMEventType.POWER_ON_EVENT, DateTime.MinValue, out events, out more));
+        Assert.True(listenerDone);
+        Assert.True(dispatcher.ReaderThread.Join(5000));
+    }
+
+    [Fact]
+    public void ForegroundReadWaitsForThePollingReader()
+    {
+        Start();
+        ForegroundReadDuringPoll(false);
+        File.AppendAllText(log, Line3);
+        ForegroundReadDuringPoll(true);
+        Assert.True(PollTimer().Enabled);
     }
 
     [Fact]

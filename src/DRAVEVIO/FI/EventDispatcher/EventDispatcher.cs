@@ -81,38 +81,43 @@ namespace DRAVEVIO.FI.EventDispatcher
             //read the event log from the IED
             PCMEventListEntry[] rawEvents;
             ArrayList eventsToSend = new ArrayList();
-            bool bRead=false;
-            bRead = ReadEventLog(out rawEvents);
+            // The read, the check against events already sent and the mapping take the background
+            // reader's lock, so a foreground read and a poll never run jobs at the same time.
+            lock (this)
+            {
+                bool bRead=false;
+                bRead = ReadEventLog(out rawEvents);
 
-            if (rawEvents == null || bRead ==false)
-            {
-                events = null;
-                moreEventsAvailable = false;
-                return false;
-            }
-            
-            foreach (PCMEventListEntry currEvent in rawEvents)
-            {
-                // The dedup key is the signal Guid text followed by the timestamp ticks, so the
-                // same signal at the same instant is passed on once per dispatcher lifetime. The
-                // table is never cleared, so it grows with every distinct event seen.
-                if (alreadySentEvents.Contains(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString()) == false)
+                if (rawEvents == null || bRead ==false)
                 {
-                    eventsToSend.Add(currEvent);
-                    alreadySentEvents.Add(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString(), true);
+                    events = null;
+                    moreEventsAvailable = false;
+                    return false;
                 }
-            }
+            
+                foreach (PCMEventListEntry currEvent in rawEvents)
+                {
+                    // The dedup key is the signal Guid text followed by the timestamp ticks, so the
+                    // same signal at the same instant is passed on once per dispatcher lifetime. The
+                    // table is never cleared, so it grows with every distinct event seen.
+                    if (alreadySentEvents.Contains(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString()) == false)
+                    {
+                        eventsToSend.Add(currEvent);
+                        alreadySentEvents.Add(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString(), true);
+                    }
+                }
 
-            // save the Binary events to a file
-            // and pass a substitution text for this file
-            // for now copy entries for Binary Events.
-            PCMEventListEntry[] eventsToPass = new PCMEventListEntry[eventsToSend.Count];
-            for (int i = 0; i < eventsToPass.Length; i++)
-            {
-                eventsToPass[i] = (PCMEventListEntry)eventsToSend[i];
-            }
+                // save the Binary events to a file
+                // and pass a substitution text for this file
+                // for now copy entries for Binary Events.
+                PCMEventListEntry[] eventsToPass = new PCMEventListEntry[eventsToSend.Count];
+                for (int i = 0; i < eventsToPass.Length; i++)
+                {
+                    eventsToPass[i] = (PCMEventListEntry)eventsToSend[i];
+                }
 
-            MapEventCodesToDescriptions(eventsToPass, out events);
+                MapEventCodesToDescriptions(eventsToPass, out events);
+            }
             
 			moreEventsAvailable = false;
 			return true;
@@ -126,37 +131,42 @@ namespace DRAVEVIO.FI.EventDispatcher
             //read the event log from the IED
             PCMEventListEntry[] rawEvents;
             ArrayList eventsToSend = new ArrayList();
-            bool bRead = false;
-            bRead = ReadEventLog(out rawEvents);
-
-            if (rawEvents == null || bRead == false)
+            // The read, the check against events already sent and the mapping take the background
+            // reader's lock, so a foreground read and a poll never run jobs at the same time.
+            lock (this)
             {
-                events = null;
-                moreEventsAvailable = false;
-                return false;
-            }
+                bool bRead = false;
+                bRead = ReadEventLog(out rawEvents);
 
-            foreach (PCMEventListEntry currEvent in rawEvents)
-            {
-                if (alreadySentEvents.Contains(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString()) == false)
+                if (rawEvents == null || bRead == false)
                 {
-                    eventsToSend.Add(currEvent);
-                    alreadySentEvents.Add(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString(), true);
+                    events = null;
+                    moreEventsAvailable = false;
+                    return false;
                 }
+
+                foreach (PCMEventListEntry currEvent in rawEvents)
+                {
+                    if (alreadySentEvents.Contains(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString()) == false)
+                    {
+                        eventsToSend.Add(currEvent);
+                        alreadySentEvents.Add(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString(), true);
+                    }
+                }
+
+                // save the Binary events to a file
+                // and pass a substitution text for this file
+                // for now copy entries for Binary Events.
+                PCMEventListEntry[] eventsToPass = new PCMEventListEntry[eventsToSend.Count];
+                for (int i = 0; i < eventsToPass.Length; i++)
+                {
+                    eventsToPass[i] = (PCMEventListEntry)eventsToSend[i];
+                }
+
+                MapEventCodesToDescriptions(eventsToPass, out events);
+
+                latestEvents = events;
             }
-
-            // save the Binary events to a file
-            // and pass a substitution text for this file
-            // for now copy entries for Binary Events.
-            PCMEventListEntry[] eventsToPass = new PCMEventListEntry[eventsToSend.Count];
-            for (int i = 0; i < eventsToPass.Length; i++)
-            {
-                eventsToPass[i] = (PCMEventListEntry)eventsToSend[i];
-            }
-
-            MapEventCodesToDescriptions(eventsToPass, out events);
-
-            latestEvents = events;
 
             moreEventsAvailable = false;
             return true;
@@ -244,49 +254,47 @@ namespace DRAVEVIO.FI.EventDispatcher
                 else
                 {
                     // The poll timer is stopped during a foreground read so a Tick cannot start
-                    // another reader on the same communication session. It is re-enabled on both
-                    // the success and exception paths, but not on the early return when the read
-                    // fails.
+                    // another reader on the same communication session. It is re-enabled on the
+                    // success, failure and exception paths.
                     timerPollInterval.Enabled = false;
-                    // Suspends a running background reader while the foreground read uses the
-                    // link; it is resumed after the try block. The early return on a failed read
-                    // skips the resume.
-                    if (this.ReaderThread != null && this.ReaderThread.ThreadState == ThreadState.Running)
+                    // The foreground read takes the background reader's lock, so the two never run
+                    // jobs on the link at the same time; it waits while a reader is busy.
+                    lock (this)
                     {
-                        this.ReaderThread.Suspend();
-                    }
-                    //read the event log from the IED
-                    PCMEventListEntry[] rawEvents;
-                    bool bRead = false;
-                    bRead = ReadEventLog(out rawEvents);
+                        //read the event log from the IED
+                        PCMEventListEntry[] rawEvents;
+                        bool bRead = false;
+                        bRead = ReadEventLog(out rawEvents);
 
-                    if (rawEvents == null || bRead == false)
-                    {
-                        events = null;
-                        moreEventsAvailable = false;
-                        return false;
-                    }
-
-                    foreach (PCMEventListEntry currEvent in rawEvents)
-                    {
-                        if (alreadySentEvents.Contains(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString()) == false)
+                        if (rawEvents == null || bRead == false)
                         {
-                            eventsToSend.Add(currEvent);
-                            alreadySentEvents.Add(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString(), true);
+                            events = null;
+                            moreEventsAvailable = false;
+                            timerPollInterval.Enabled = true;
+                            return false;
                         }
-                    }
 
-                    // save the Binary events to a file
-                    // and pass a substitution text for this file
-                    // for now copy entries for Binary Events.
-                    PCMEventListEntry[] eventsToPass = new PCMEventListEntry[eventsToSend.Count];
-                    for (int i = 0; i < eventsToPass.Length; i++)
-                    {
-                        eventsToPass[i] = (PCMEventListEntry)eventsToSend[i];
-                    }
+                        foreach (PCMEventListEntry currEvent in rawEvents)
+                        {
+                            if (alreadySentEvents.Contains(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString()) == false)
+                            {
+                                eventsToSend.Add(currEvent);
+                                alreadySentEvents.Add(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString(), true);
+                            }
+                        }
 
-                    MapEventCodesToDescriptions(eventsToPass, out latestEvents);
-                    periodicUpdate--;
+                        // save the Binary events to a file
+                        // and pass a substitution text for this file
+                        // for now copy entries for Binary Events.
+                        PCMEventListEntry[] eventsToPass = new PCMEventListEntry[eventsToSend.Count];
+                        for (int i = 0; i < eventsToPass.Length; i++)
+                        {
+                            eventsToPass[i] = (PCMEventListEntry)eventsToSend[i];
+                        }
+
+                        MapEventCodesToDescriptions(eventsToPass, out latestEvents);
+                        periodicUpdate--;
+                    }
                 }
                 //Return back the Bin event from local copy
                 events = latestEvents;
@@ -296,10 +304,6 @@ namespace DRAVEVIO.FI.EventDispatcher
                 periodicUpdate = 0;
                 timerPollInterval.Enabled = true;
                 throw new PCMToolException(resourceManager.GetString("errorGettingEventsAfterTime"), Category.INTERNAL_ERROR);
-            }
-            if (this.ReaderThread != null && this.ReaderThread.ThreadState == ThreadState.Suspended)
-            {
-                this.ReaderThread.Resume();
             }
             moreEventsAvailable = false;
             timerPollInterval.Enabled = true;
@@ -318,45 +322,49 @@ namespace DRAVEVIO.FI.EventDispatcher
                 }
                 else
                 {
-                    // Unlike the public overload, this one aborts a running background reader
-                    // instead of suspending it.
+                    // Unlike the public overload, this one first aborts a running background
+                    // reader; then it takes the reader's lock like the public overload.
                     timerPollInterval.Enabled = false;
                     if (this.ReaderThread != null && this.ReaderThread.ThreadState == ThreadState.Running)
                     {
                         this.ReaderThread.Abort();
                     }
-                    //read the event log from the IED
-                    PCMEventListEntry[] rawEvents;
-                    bool bRead = false;
-                    bRead = ReadEventLog(out rawEvents);
-
-                    if (rawEvents == null || bRead == false)
+                    lock (this)
                     {
-                        events = null;
-                        moreEventsAvailable = false;
-                        return false;
-                    }
+                        //read the event log from the IED
+                        PCMEventListEntry[] rawEvents;
+                        bool bRead = false;
+                        bRead = ReadEventLog(out rawEvents);
 
-                    foreach (PCMEventListEntry currEvent in rawEvents)
-                    {
-                        if (alreadySentEvents.Contains(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString()) == false)
+                        if (rawEvents == null || bRead == false)
                         {
-                            eventsToSend.Add(currEvent);
-                            alreadySentEvents.Add(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString(), true);
+                            events = null;
+                            moreEventsAvailable = false;
+                            timerPollInterval.Enabled = true;
+                            return false;
                         }
-                    }
 
-                    // save the Binary events to a file
-                    // and pass a substitution text for this file
-                    // for now copy entries for Binary Events.
-                    PCMEventListEntry[] eventsToPass = new PCMEventListEntry[eventsToSend.Count];
-                    for (int i = 0; i < eventsToPass.Length; i++)
-                    {
-                        eventsToPass[i] = (PCMEventListEntry)eventsToSend[i];
-                    }
+                        foreach (PCMEventListEntry currEvent in rawEvents)
+                        {
+                            if (alreadySentEvents.Contains(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString()) == false)
+                            {
+                                eventsToSend.Add(currEvent);
+                                alreadySentEvents.Add(currEvent.SignalGuid.ToString() + currEvent.Timestamp.Ticks.ToString(), true);
+                            }
+                        }
 
-                    MapEventCodesToDescriptions(eventsToPass, out latestEvents);
-                    periodicUpdate--;
+                        // save the Binary events to a file
+                        // and pass a substitution text for this file
+                        // for now copy entries for Binary Events.
+                        PCMEventListEntry[] eventsToPass = new PCMEventListEntry[eventsToSend.Count];
+                        for (int i = 0; i < eventsToPass.Length; i++)
+                        {
+                            eventsToPass[i] = (PCMEventListEntry)eventsToSend[i];
+                        }
+
+                        MapEventCodesToDescriptions(eventsToPass, out latestEvents);
+                        periodicUpdate--;
+                    }
                 }
                 //Return back the Bin event from local copy
                 events = latestEvents;
@@ -1201,7 +1209,7 @@ namespace DRAVEVIO.FI.EventDispatcher
             // Begin reading
             ReaderThread = new Thread(new ThreadStart(this.Reader));
             // Each timer tick starts a new thread. lock(this) in Reader serializes these threads,
-            // but it does not serialize them with the foreground GetEvents calls.
+            // and the foreground reads of the GetEvents calls take the same lock.
             ReaderThread.Start();
         }
 		void Reader() // Waits for events
