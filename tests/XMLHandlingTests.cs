@@ -37,6 +37,12 @@ public class XMLHandlingTests
         Assert.Equal("NoSuchState", ev.StatusText);
         Assert.Equal("", ev.CustomInfoText);
         File.Delete(small);
+
+        XMLHandling noTexts = new XMLHandling();
+        noTexts.InitXMLHandling(Catalogue, "");
+        ev = new PCMEventListEntry();
+        Assert.True(noTexts.GetEventTexts(ref ev, "172/3"));
+        Assert.Equal("BreakerFailureTrip", ev.SignalName);
     }
 
     [Fact]

@@ -50,9 +50,10 @@ namespace DRAVEVIO.FI.EventDispatcher
                 nodeXml = XDoc.SelectSingleNode(eventSignalName);
                 if (nodeXml != null)
                 {
-                    // A missing resource key comes back as null, so the raw catalogue text is used
-                    // instead and an error message is raised for the signal name only.
-                    if ((resourceString = resManager.GetString(nodeXml.InnerText)) != null)
+                    // A missing resource key, or a resource manager that could not be created, gives
+                    // null, so the raw catalogue text is used instead and an error message is raised
+                    // for the signal name only.
+                    if ((resourceString = resManager?.GetString(nodeXml.InnerText)) != null)
                     {
                         ev.SignalName = resourceString;
                     }
@@ -67,7 +68,7 @@ namespace DRAVEVIO.FI.EventDispatcher
                 nodeXml = XDoc.SelectSingleNode(eventStatusText);
                 if (nodeXml != null)
                 {
-                    if ((resourceString = resManager.GetString(nodeXml.InnerText)) != null)
+                    if ((resourceString = resManager?.GetString(nodeXml.InnerText)) != null)
                     {
                         ev.StatusText = resourceString;
                     }
@@ -80,7 +81,7 @@ namespace DRAVEVIO.FI.EventDispatcher
                 nodeXml = XDoc.SelectSingleNode(eventCustomInfo);
                 if (nodeXml != null)
                 {
-                    if ((resourceString = resManager.GetString(nodeXml.InnerText)) != null)
+                    if ((resourceString = resManager?.GetString(nodeXml.InnerText)) != null)
                     {
                         ev.CustomInfoText = resourceString;
                     }
