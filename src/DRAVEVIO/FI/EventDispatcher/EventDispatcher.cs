@@ -893,7 +893,7 @@ namespace DRAVEVIO.FI.EventDispatcher
         private PCMEventListEntry[] SaveBinaryEventLogFile(string events)
         {
             PCMEventListEntry[] pcmEvents;
-            bool Parsed = false;
+            bool Parsed = false, anyParsed = false;
             ArrayList _validEvents = new ArrayList();
             string _split = "\n";
             char[] _splitChar = _split.ToCharArray();
@@ -939,6 +939,8 @@ namespace DRAVEVIO.FI.EventDispatcher
             }
             foreach (String singleEvent in _validEvents)
             {
+                anyParsed |= Parsed;
+                Parsed = false;
                 try
                 {
                     splitEvents = null;
@@ -955,8 +957,8 @@ namespace DRAVEVIO.FI.EventDispatcher
                         date = newSplitEvents[2].Split(_splitDash);
                     else
                     {
-                        // Parsed is never reset, so once any line needs a default, every later
-                        // line uses the fixed all-ones signal name.
+                        // Parsed marks the current line as needing defaults, so that line alone
+                        // uses the fixed all-ones signal name.
                         Parsed = true;
                         date[0] = "1969"; date[1] = "01"; date[2]= "01";
                     }
@@ -1058,7 +1060,7 @@ namespace DRAVEVIO.FI.EventDispatcher
             }
             // A single message is reported for the whole log, whatever the number of lines that
             // used default values.
-            if(Parsed)
+            if(Parsed || anyParsed)
             {
                 new PCMToolMessage("Some event(s) was not in valid format. Used default values.", Category.LOGICAL_ERROR, "", this.refNso.Caption);
             }
