@@ -1203,7 +1203,14 @@ namespace DRAVEVIO.FI.EventDispatcher
         #region IDispose Implementataions
         public void Dispose()
         {
-            //No objecs opened.
+            // Stops polling and ends the session, then releases the timer and the job wait handles.
+            StopEventListHandling(refNso);
+            timerPollInterval.Dispose();
+            if (mre != null)
+            {
+                mre.Close();
+                fileEvent.Close();
+            }
         }		
 		#endregion
         void StartReading()
