@@ -227,10 +227,10 @@ namespace DRAVEVIO.FI.EventDispatcher
             // The capability value 5 is returned even when the device is offline.
             eventHandlingCapabilities = 5;
             //Check if the Device is Online
-            if (IsDeviceOline(nso) == false)
+            if (IsDeviceOnline(nso) == false)
             {
                 // Offline status is reported and false is returned. The timer was already disabled
-                // by IsDeviceOline.
+                // by IsDeviceOnline.
                 new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.EXTERNAL_INFORMATION, "", nso.Caption);
                 return false;
             }
@@ -752,7 +752,7 @@ namespace DRAVEVIO.FI.EventDispatcher
                 StartReading();
             }
         }
-        private bool IsDeviceOline(IPCMNavigatorStructureObject nso)
+        private bool IsDeviceOnline(IPCMNavigatorStructureObject nso)
         {
             string[] SPAAddress = new string[1];
             // A non-empty reply for parameter "F" is taken as the device being online, and it also
@@ -838,7 +838,7 @@ namespace DRAVEVIO.FI.EventDispatcher
                     catch (Exception ex)
                     {                        
                         new PCMToolMessage(resourceManager.GetString("errorInLogFileRead") + " " + ex.Message, Category.LOGICAL_ERROR, "", this.refNso.Caption);
-                        if (!IsDeviceOline(this.refNso))
+                        if (!IsDeviceOnline(this.refNso))
                         {
                             new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.EXTERNAL_INFORMATION, "", this.refNso.Caption);
                         }
@@ -848,7 +848,7 @@ namespace DRAVEVIO.FI.EventDispatcher
                     // through and SaveBinaryEventLogFile receives null.
                     if (value == null || value[0] == null)
                     {
-                        if (!IsDeviceOline(this.refNso))
+                        if (!IsDeviceOnline(this.refNso))
                         {
                             new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.EXTERNAL_INFORMATION, "", this.refNso.Caption);
                             return false;
@@ -872,7 +872,7 @@ namespace DRAVEVIO.FI.EventDispatcher
                     // Not ready after three polls but still online: the method falls through to
                     // return true with events left null, and callers treat null events as a
                     // failure.
-                    if (!IsDeviceOline(this.refNso))
+                    if (!IsDeviceOnline(this.refNso))
                     {
                         new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.EXTERNAL_INFORMATION, "", this.refNso.Caption);
                         return false;
@@ -882,7 +882,7 @@ namespace DRAVEVIO.FI.EventDispatcher
             else
             {
                 new PCMToolMessage(resourceManager.GetString("errorInLogFileRead"), Category.INTERNAL_ERROR, "", this.refNso.Caption);
-                if (!IsDeviceOline(this.refNso))
+                if (!IsDeviceOnline(this.refNso))
                 {
                     new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.EXTERNAL_INFORMATION, "", this.refNso.Caption);
                 }
