@@ -597,8 +597,7 @@ namespace DRAVEVIO.FI.EventDispatcher
                                 ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                                 // The file bytes are decoded as ASCII; characters outside ASCII
                                 // become '?'.
-                                String strPassword = new String(asciiEncoding.GetChars(fileJobDesc.Bytes));
-                                SPAValue[0] = strPassword;
+                                SPAValue[0] = new String(asciiEncoding.GetChars(fileJobDesc.Bytes));
                             }
                             else
                                 fileJobDesc.Save("C:\\tempEvents.log");
