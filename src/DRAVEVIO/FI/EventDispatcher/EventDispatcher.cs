@@ -373,7 +373,7 @@ namespace DRAVEVIO.FI.EventDispatcher
             {
                 periodicUpdate = 0;
                 timerPollInterval.Enabled = true;
-                throw new PCMToolException(resourceManager.GetString("errorGettingEventsAfterTime"), Category.INTERNAL_ERROR); ;
+                throw new PCMToolException(resourceManager.GetString("errorGettingEventsAfterTime"), Category.INTERNAL_ERROR);
             }
 
             moreEventsAvailable = false;
@@ -393,8 +393,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 		{
 			//get a single event from the IED
 			eventEntry = new PCMEventListEntry(
-									(PCMEventType) PCMEventType.POWER_ON_EVENT,
-									(PCMEventStatus) PCMEventStatus.CHANGE_TO_OFF_LOW_STATE,
+									PCMEventType.POWER_ON_EVENT,
+									PCMEventStatus.CHANGE_TO_OFF_LOW_STATE,
 									DateTime.Now,
 									new Guid(nso.Dso.GuidValue), 					//Event Source -  as a Guid
 									new Guid("11111111111111111111111111111111"), 	//Signal Guid - to identify the signal, not used for now
